@@ -37,6 +37,14 @@ launch()
     (cd "$tmp/elsewhere" && PATH="$2" exec mono "$1/CanvasLauncher.exe") & pid=$!
 }
 
+# Waits up to 20 s for the launcher to end and checks its exit code; sets err to $1 (unless
+# already set) when it is still running.
+await_exit()
+{
+    wait_for '! kill -0 $pid' || { err="${err:-$1}"; kill "$pid" 2>/dev/null; }
+    wait "$pid" || err="${err:-exit code $?}"
+}
+
 # The error dialog appears (xwininfo, as xdotool cannot match its UTF-8 title); Return on it
 # ends the launcher with 0. Sets err when that fails.
 dismiss_dialog()
@@ -45,8 +53,7 @@ dismiss_dialog()
     err=""
     wait_for 'win=$(xwininfo -root -tree | awk "/\"Canvas 无线画布\"/ { print \$1; exit }"); [ -n "$win" ] && xwininfo -id "$win" | grep -q IsViewable' || { err="no dialog"; kill "$pid" 2>/dev/null; return; }
     xdotool windowfocus --sync "$win" key Return
-    wait_for '! kill -0 $pid' || { err="still running after Return"; kill "$pid" 2>/dev/null; return; }
-    wait "$pid" || err="exit code $?"
+    await_exit "still running after Return"
 }
 
 # a. start with splash
@@ -56,8 +63,7 @@ launch "$dir" "$here/stubs:$tools:$PATH"
 err=""
 wait_for 'xwininfo -root -tree | grep -q " 520x286+"' || err="no 520x286 splash"
 [ -z "$err" ] && [ -e "$tmp/with space/done.txt" ] && err="splash only after the script ended"
-wait_for '! kill -0 $pid' || { err="${err:-still running after the script}"; kill "$pid" 2>/dev/null; }
-wait "$pid" || err="${err:-exit code $?}"
+await_exit "still running after the script"
 [ -z "$err" ] && [ ! -e "$tmp/with space/done.txt" ] && err="exited before the script ended"
 [ -z "$err" ] && [ "$(cat "$tmp/with space/cwd.txt" 2>/dev/null)" != "$dir" ] && err="working directory not the exe's folder"
 check "start with splash" "$err"

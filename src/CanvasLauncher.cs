@@ -71,8 +71,9 @@ internal sealed class SplashForm : Form
             g.FillRectangle(trackBrush, track);
         // The gradient spans the unclipped 180-pixel band, so its colours slide with the sweep
         // even while the filled part is cut at the track ends.
-        using (LinearGradientBrush bar = new LinearGradientBrush(new Rectangle((int)sweep - 130, track.Top, 180, track.Height), Color.FromArgb(101, 85, 239), Color.FromArgb(80, 215, 205), 0f))
-            g.FillRectangle(bar, new Rectangle(Math.Max(track.Left, (int)sweep - 130), track.Top, Math.Min((int)sweep + 50, track.Right) - Math.Max(track.Left, (int)sweep - 130), track.Height));
+        Rectangle band = new Rectangle((int)sweep - 130, track.Top, 180, track.Height);
+        using (LinearGradientBrush bar = new LinearGradientBrush(band, Color.FromArgb(101, 85, 239), Color.FromArgb(80, 215, 205), 0f))
+            g.FillRectangle(bar, Rectangle.Intersect(band, track));
         using (Font bottom = new Font("Segoe UI", 8.5f))
         using (SolidBrush bottomBrush = new SolidBrush(Color.FromArgb(102, 110, 134)))
         {
